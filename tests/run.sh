@@ -24,18 +24,18 @@ launch() {
     shift
     env "$@" timeout 30 sh -c '(mono "$0"; echo "exit $?") 2>&1 | cat' "$game/启动游戏.exe" > "$log" &
     pid=$!
-    shown=0
+    status=0
     if [ "$kind" = box ]; then
         n=0
         until xdotool search --onlyvisible --name '' getwindowname %@ 2>/dev/null | grep -qx 书包症候群; do
             n=$((n + 1))
-            [ $n -lt 40 ] || { shown=1; break; }
+            [ $n -lt 40 ] || { status=1; break; }
             sleep 0.5
         done
-        [ $shown = 0 ] && xdotool key Return
+        [ $status = 0 ] && xdotool key Return
     fi
     wait $pid
-    return $shown
+    return $status
 }
 
 started() {
