@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
@@ -27,7 +28,11 @@ internal static class LaunchJa {
                 return 0;
             }
 
-            string cache = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "RSLocale");
+            string data = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+            // A user name with non-ASCII characters puts local app data, and the junction in it,
+            // off ASCII; the shared app data folder is ASCII then.
+            if (data.Any(c => c > 0x7F)) data = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+            string cache = Path.Combine(data, "RSLocale");
             Directory.CreateDirectory(cache);
             string[] files = { "LRProc.exe", "LRHookx32.dll", "LRSubMenus.dll", "LRConfig.xml" };
             foreach (string file in files) {
@@ -41,7 +46,7 @@ internal static class LaunchJa {
                 File.Copy(source, Path.Combine(cache, file), true);
             }
             string game = Path.Combine(cache, "game");
-            // The game is started through this junction so its path under local app data is ASCII,
+            // The game is started through this junction so its path under app data is ASCII,
             // even when the install folder has non-ASCII characters.
             ReplaceJunction(game, root);
             string exe = Path.Combine(game, "randro.exe");

@@ -70,6 +70,14 @@ case_emulated() {
     launch plain LC_ALL=zh_CN.UTF-8 && grep -qx 'exit 0' "$log" && cached
 }
 
+# A user whose local app data path is not ASCII gets the shared app data folder (/usr/share under Mono).
+case_non_ascii_user() {
+    setup 用户
+    cache=/usr/share/RSLocale
+    rm -rf "$cache"
+    launch plain LC_ALL=zh_CN.UTF-8 && grep -qx 'exit 0' "$log" && cached
+}
+
 case_missing_emulator_file() {
     setup missing_emulator_file
     rm "$game/转区/LRSubMenus.dll"
@@ -84,7 +92,7 @@ case_folder_in_link_place() {
         [ ! -L "$cache/game" ] && [ "$(cat "$cache/game/save.dat")" = save ]
 }
 
-for name in no_game code_page_932 emulated missing_emulator_file folder_in_link_place; do
+for name in no_game code_page_932 emulated non_ascii_user missing_emulator_file folder_in_link_place; do
     if "case_$name"; then
         passed=$((passed + 1))
         echo "ok - $name"
@@ -94,6 +102,6 @@ for name in no_game code_page_932 emulated missing_emulator_file folder_in_link_
         cat "$log"
     fi
 done
-rm -rf "$work"
+rm -rf "$work" /usr/share/RSLocale
 echo "$passed passed, $failed failed"
 [ $failed = 0 ]
