@@ -13,7 +13,7 @@ internal static class LaunchJa {
         // BaseDirectory ends with a backslash; trimming it keeps the junction target and working
         // directory free of a trailing separator.
         string root = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\');
-        string linker = Path.Combine(root, "转区");
+        string emulator = Path.Combine(root, "转区");
         string randro = Path.Combine(root, "randro.exe");
         if (!File.Exists(randro)) {
             MessageBox.Show("不要去系统设置里把电脑改成日文区域。\r\n\r\n请把「启动游戏.exe」、转区文件夹、patch.xp3 和 zhvideo 文件夹复制到 randro.exe 旁边，然后只双击「启动游戏.exe」。", "书包症候群", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -36,7 +36,7 @@ internal static class LaunchJa {
             Directory.CreateDirectory(cache);
             string[] files = { "LRProc.exe", "LRHookx32.dll", "LRSubMenus.dll", "LRConfig.xml" };
             foreach (string file in files) {
-                string source = Path.Combine(linker, file);
+                string source = Path.Combine(emulator, file);
                 if (!File.Exists(source)) {
                     MessageBox.Show("转区文件夹里缺少 " + file + "。不要改系统区域，把完整的转区文件夹放回游戏目录即可。", "书包症候群", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return 1;
